@@ -2,7 +2,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
-using User_Functions = User_Functions.User_Handler;
 using Autodesk.AutoCAD.EditorInput;
 using File_Functions;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -14,6 +13,7 @@ using System.IO;
 
 namespace Block_Flip
 {
+    using User_Functions = User_Functions.User_Handler;
     /// <summary>
     /// Every setting lives in user settings, and each setter saves at once, so values persist
     /// between sessions.

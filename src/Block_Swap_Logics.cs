@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using System.Text;
-using User_Functions = User_Functions.User_Handler;
 using File_Functions;
 using Block_Functions;
 using System.Collections.Generic;
@@ -8,6 +7,7 @@ using System.IO;
 
 namespace Block_Flip
 {
+    using User_Functions = User_Functions.User_Handler;
     internal static class Block_Swap_Logics
     {
         /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.DatabaseServices;
-using User_Functions = User_Functions.User_Handler;
 using Block_Functions;
 using Xrecord_Functions;
 using Entity_Functions;
@@ -14,6 +13,7 @@ using Csv_Functions;
 
 namespace Block_Flip
 {
+    using User_Functions = User_Functions.User_Handler;
     public class Commands
     {
 

@@ -27,7 +27,7 @@ namespace Block_Flip
                 Value2 = "R";
             }
 
-            string path = Properties.Settings.Default.BlockPath;
+            string path = Properties.Settings.Default.FlipBlockPath;
             // A stored folder that no longer exists is also replaced by the default library
             // folder.
             if(path == null || string.IsNullOrWhiteSpace(path) || !System.IO.Directory.Exists(path))
@@ -48,8 +48,8 @@ namespace Block_Flip
                                set { Properties.Settings.Default.Value1 = value; Properties.Settings.Default.Save(); } }
         public string Value2 { get { return Properties.Settings.Default.Value2; }
                                set { Properties.Settings.Default.Value2 = value; Properties.Settings.Default.Save(); } }
-        public string BlockPath { get { return Properties.Settings.Default.BlockPath; }
-                               set { Properties.Settings.Default.BlockPath = value; Properties.Settings.Default.Save(); } }
+        public string BlockPath { get { return Properties.Settings.Default.FlipBlockPath; }
+                               set { Properties.Settings.Default.FlipBlockPath = value; Properties.Settings.Default.Save(); } }
         public string CapturePattern { get { return Properties.Settings.Default.CaptureRegex;  }
                                      set 
                                      {
