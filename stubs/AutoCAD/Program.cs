@@ -58,7 +58,7 @@ namespace Autodesk.AutoCAD
             return 0;
         }
 
-        private static void PrintModelSpace(Database database)
+        public static void PrintModelSpace(Database database)
         {
             Console.WriteLine("\n\nModel space:");
             foreach (var reference in database.ModelSpace.Entities.Select(id => id.Object).OfType<BlockReference>())
