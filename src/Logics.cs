@@ -55,7 +55,7 @@ namespace Block_Flip
                                      {
                                         Properties.Settings.Default.CaptureRegex = value;
                                         Properties.Settings.Default.Save();
-                                        User_Functions.User_Handler.WriteLine($"Pattern is set to {CapturePattern}\\n");
+                                        User_Functions.User_Handler.WriteLine($"Pattern is set to {CapturePattern}\n");
                                      } }
         /// <summary>
         /// Returns false with a reason in msg when the name does not fit the pattern, cannot be
