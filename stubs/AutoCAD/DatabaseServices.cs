@@ -138,7 +138,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return obj.ObjectId = new ObjectId(obj);
         }
 
-        /// <summary>The block definition of that name, made empty where there is none.</summary>
+        /// <summary>The block definition of that name; a new, empty one where there is none.</summary>
         internal BlockTableRecord Record(string name)
         {
             var records = ((BlockTable)BlockTableId.Object).Records;
