@@ -236,7 +236,16 @@ namespace Block_Flip
                 }
                 else
                 {
-                    CapturePattern = result;
+                    try
+                    {
+                        // A pattern that doesn't parse would make every later flip throw.
+                        new Regex(result);
+                        CapturePattern = result;
+                    }
+                    catch (ArgumentException)
+                    {
+                        User_Functions.WriteLine("Invalid Pattern.");
+                    }
                 }
             }
             else if (string.Compare(kw, RESET_PATTERN, true) == 0)

@@ -90,11 +90,11 @@ namespace Block_Flip
             if(!File_Handler.try_select_a_file(ref f) || !File.Exists(f))
             {
                 User_Functions.WriteLine("File Selection Faild");
-                return true;
+                return false;
             }
             Properties.Settings.Default.BlockSwapFile = f;
             Properties.Settings.Default.Save();
-            return false;
+            return true;
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ namespace Block_Flip
                                      } }
         /// <summary>
         /// Returns false with a reason in msg when the name does not fit the pattern, cannot be
-        /// flipped, or the counterpart file is missing from the library folder.
+        /// flipped, or the counterpart file is missing from the library folder or fails to load.
         /// </summary>
         public bool FlipBlock(Autodesk.AutoCAD.DatabaseServices.ObjectId id, out string msg)
         {
@@ -77,7 +77,11 @@ namespace Block_Flip
                 return false;
             }
 
-            replaceBlock(id, path);
+            if (!replaceBlock(id, path))
+            {
+                msg = $"{path} could not be loaded";
+                return false;
+            }
             return true;
         }
         private string TestBlock(Autodesk.AutoCAD.DatabaseServices.ObjectId id, out string message)
@@ -131,12 +135,11 @@ namespace Block_Flip
             return true;
         }
 
-        private void replaceBlock(Autodesk.AutoCAD.DatabaseServices.ObjectId blkOldId, string filePath)
+        private bool replaceBlock(Autodesk.AutoCAD.DatabaseServices.ObjectId blkOldId, string filePath)
         {
             Autodesk.AutoCAD.DatabaseServices.ObjectId blkNewId = Block_Functions.Block_Handler.LoadBlockDefinition(new System.IO.FileInfo(filePath));
-            // A definition that failed to load leaves the drawing untouched; FlipBlock still
-            // reports success in that case.
-            if (blkNewId == Autodesk.AutoCAD.DatabaseServices.ObjectId.Null) return;
+            // A definition that failed to load leaves the drawing untouched.
+            if (blkNewId == Autodesk.AutoCAD.DatabaseServices.ObjectId.Null) return false;
             Autodesk.AutoCAD.DatabaseServices.Database db = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
             using (Autodesk.AutoCAD.DatabaseServices.Transaction t = db.TransactionManager.StartTransaction())
             {
@@ -153,11 +156,10 @@ namespace Block_Flip
 
                 Autodesk.AutoCAD.DatabaseServices.BlockTable bt = t.GetObject(db.BlockTableId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.BlockTable;
                 using (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord btr = t.GetObject(
-                    bt[Autodesk.AutoCAD.DatabaseServices.BlockTableRecord.ModelSpace], Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite)
+                    blkOld.OwnerId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite)
                     as Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)
                 {
-                    // The new block always goes into model space, even if the old reference sat in
-                    // a paper-space layout.
+                    // The new block goes into the old reference's space, model or paper.
                     btr.AppendEntity(blkNew);
                     t.AddNewlyCreatedDBObject(blkNew, true);
                 }
@@ -220,6 +222,7 @@ namespace Block_Flip
                 blkOld.Erase();
                 t.Commit();
             }
+            return true;
         }
     }
 }

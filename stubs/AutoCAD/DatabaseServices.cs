@@ -151,13 +151,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         /// <summary>
         /// Reads the stand-in's text drawing, one record a line, words split by single spaces:
-        /// INSERT x y rotation-in-degrees layer block-name, followed by its own ATTRIB tag text,
+        /// INSERT x y rotation-in-degrees layer block-name (into model space, or the space named by
+        /// the last SPACE record, such as SPACE *Paper_Space), followed by its own ATTRIB tag text,
         /// PROP name value (a dynamic property) and XRECORD key text; in a block's own file
         /// ATTDEF tag default-text, CONSTDEF tag text (a constant attribute) and PARAM name default.
         /// </summary>
         public void ReadDwgFile(string fileName, FileOpenMode mode, bool allowCPConversion, string password)
         {
             BlockReference current = null;
+            BlockTableRecord space = ModelSpace;
             foreach (string line in File.ReadAllLines(fileName).Select(l => l.Trim()).Where(l => l != "" && !l.StartsWith("#")))
             {
                 string[] words = line.Split(new[] { ' ' }, 3);
@@ -169,7 +171,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
                         string[] insert = line.Split(new[] { ' ' }, 6);
                         current = new BlockReference(new Point3d(), Record(insert[5]).ObjectId) { Layer = insert[4] };
                         current.TransformBy(Matrix3d.Place(Number(insert[1]), Number(insert[2]), Number(insert[3]) * Math.PI / 180));
-                        ModelSpace.AppendEntity(current);
+                        space.AppendEntity(current);
+                        break;
+                    case "SPACE":
+                        space = Record(name);
                         break;
                     case "ATTRIB":
                         current.AttributeCollection.AppendAttribute(new AttributeReference { Tag = name, TextString = text });
@@ -231,6 +236,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public sealed class BlockTableRecord : DBObject, IEnumerable<ObjectId>
     {
         public const string ModelSpace = "*Model_Space";
+        public const string PaperSpace = "*Paper_Space";
         internal readonly List<ObjectId> Entities = new List<ObjectId>();
         /// <summary>The dynamic parameters of the block and their default values.</summary>
         internal readonly Dictionary<string, string> Parameters = new Dictionary<string, string>();
