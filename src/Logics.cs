@@ -154,7 +154,6 @@ namespace Block_Flip
                 blkNew.TransformBy(blkOld.BlockTransform);
                 blkNew.Layer = blkOld.Layer;
 
-                Autodesk.AutoCAD.DatabaseServices.BlockTable bt = t.GetObject(db.BlockTableId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.BlockTable;
                 using (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord btr = t.GetObject(
                     blkOld.OwnerId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite)
                     as Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)
