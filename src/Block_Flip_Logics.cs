@@ -229,8 +229,7 @@ namespace Block_Flip
             if (string.Compare(kw, PATTERN, true) == 0)
             {
                 User_Functions.WriteLine(string.Format("Current Pattern : {0}", CapturePattern));
-                bool ps = User_Functions.TryGetString("Please Input the target Capture Pattern : ", out string result);
-                if (!ps || result == null || string.IsNullOrWhiteSpace(result))
+                if (!User_Functions.TryGetString("Please Input the target Capture Pattern : ", out string result) || result == null || string.IsNullOrWhiteSpace(result))
                 {
                     User_Functions.WriteLine("Invalid Pattern.");
                 }
@@ -256,8 +255,7 @@ namespace Block_Flip
             else if (string.Compare(kw, FIRST_VALUE, true) == 0)
             {
                 User_Functions.WriteLine(string.Format("Value 1 set to {0}", Value1));
-                var p = User_Functions.TryGetString("Please Input the first value : ", out string result);
-                if (!p || result == null || string.IsNullOrWhiteSpace(result))
+                if (!User_Functions.TryGetString("Please Input the first value : ", out string result) || result == null || string.IsNullOrWhiteSpace(result))
                 {
                     User_Functions.WriteLine("Invalid Input.");
                     return;
@@ -267,8 +265,7 @@ namespace Block_Flip
             else if (string.Compare(kw, SECOND_VALUE, true) == 0)
             {
                 User_Functions.WriteLine(string.Format("Value 2 set to {0}", Value2));
-                var p = User_Functions.TryGetString("Please Input the second value : ", out string result);
-                if (!p || result == null || string.IsNullOrWhiteSpace(result))
+                if (!User_Functions.TryGetString("Please Input the second value : ", out string result) || result == null || string.IsNullOrWhiteSpace(result))
                 {
                     User_Functions.WriteLine("Invalid Input.");
                     return;
